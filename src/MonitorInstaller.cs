@@ -1,0 +1,45 @@
+using System;
+using System.ComponentModel;
+using System.Configuration.Install;
+using System.ServiceProcess;
+using Microsoft.Win32;
+
+// Note: the [A-Za-z]+Installer class below extends the Windows provided Installer class!
+// For information about installers, see http://msdn.microsoft.com/library/en-us/dndotnet/html/instserviceinstall.asp
+
+namespace SimpleServiceManager
+{
+    [RunInstaller(true)]
+    public class MonitorInstaller : Installer
+    {
+        public MonitorInstaller()
+        {
+            ServiceProcessInstaller serviceProcessInstall = new ServiceProcessInstaller();
+		    // Currently installing service to run as LOCAL_SYSTEM username
+            serviceProcessInstall.Account = ServiceAccount.LocalSystem;
+            IO.Info("Installing as a local system service");
+
+            ServiceInstaller serviceInstall  = new ServiceInstaller();  
+            serviceInstall.ServiceName       = Configuration.ServiceName;
+            serviceInstall.StartType         = ServiceStartMode.Automatic;
+            serviceInstall.DisplayName       = Configuration.ServiceName;
+            serviceInstall.Description       = Configuration.ServiceDescription;
+            
+            Installers.Add(serviceProcessInstall);
+            Installers.Add(serviceInstall); 
+
+
+            RegistryKey REG_RunOnceSubkey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\"+Configuration.ServiceName,true);
+		      
+            if (REG_RunOnceSubkey != null)
+            {
+                if (REG_RunOnceSubkey.GetValue("Type") != null)
+		        {
+                    // Windows Service running "Interactive with Desktop" enabled
+                    REG_RunOnceSubkey.SetValue("Type", (int)(REG_RunOnceSubkey.GetValue("Type")) | 0x100);
+                }
+            }
+            
+        }
+    }
+}
