@@ -35,7 +35,6 @@ namespace SimpleServiceManager
                     if (externalCmdProcess.HasExited == false)
                     {
                         externalCmdProcess.Kill();
-                        externalCmdProcess.Dispose();
                     }
                     externalCmdProcess = null;
                 }

@@ -42,7 +42,7 @@ namespace SimpleServiceManager
             String path     = Path.GetDirectoryName(fullpath);
             String assemblyArg = String.Format("/assemblypath={0}",fullpath);
         
-            Configuration.ConfigFile = path + "\\service.cfg";
+            Configuration.ConfigFile = Path.Combine(path, "service.cfg");
             
             String[] parameters = { assemblyArg };
  
