@@ -47,14 +47,15 @@ namespace SimpleServiceManager.Tests
             }
         }
 
-        // Waits for the file to hold the text, and gives the file's text
-        public static String WaitFor(String file, String text)
+        // Waits for the logfile's first line from the command, which prints its process id
+        public String CommandPid()
         {
-            for (int i = 0; i < 100 && !(File.Exists(file) && File.ReadAllText(file).Contains(text)); i++)
+            for (int i = 0; i < 100 && !(File.Exists(Log) && File.ReadAllText(Log).Contains("SYS_CMD: ")); i++)
             {
                 Thread.Sleep(100);
             }
-            return File.ReadAllText(file);
+            String log = File.ReadAllText(Log);
+            return log.Substring(log.IndexOf("SYS_CMD: ") + 9).Split('\n')[0];
         }
     }
 }

@@ -20,11 +20,10 @@ namespace SimpleServiceManager.Tests
         [Fact]
         public void CtrlCStopsTheCommand()
         {
-            Exe exe = new Exe("command=/bin/sh\ncommand_args=-c \"echo $$; exec sleep 60\"\nlogfile=log.txt\n");
+            Exe exe = new Exe("command=/bin/sh\ncommand_args=-c \"echo $$; while true; do sleep 1; done\"\nlogfile=log.txt\n");
             using (Process program = exe.Start("/run"))
             {
-                String log = Exe.WaitFor(exe.Log, "SYS_CMD: ");
-                String pid = log.Substring(log.IndexOf("SYS_CMD: ") + 9).Split('\n')[0];
+                String pid = exe.CommandPid();
                 Process.Start("kill", "-INT " + program.Id).WaitForExit();
                 Assert.True(program.WaitForExit(10000));
                 Assert.False(Directory.Exists("/proc/" + pid));

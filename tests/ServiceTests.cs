@@ -32,10 +32,8 @@ namespace SimpleServiceManager.Tests
             Assert.Contains("FATAL ERROR: System.InvalidOperationException: The service Runner is not installed", notInstalled.Item2);
 
             Assert.Contains("Started Runner", exe.Run("/install /start").Item2);
-            String log = Exe.WaitFor(exe.Log, "SYS_CMD: ");
+            String pid = exe.CommandPid();
             Assert.Contains("Runner service is running", exe.Run("/status").Item2);
-
-            String pid = log.Substring(log.IndexOf("SYS_CMD: ") + 9).Split('\n')[0];
             Assert.True(Directory.Exists("/proc/" + pid));
             Assert.Contains("Uninstalled Runner", exe.Run("/stop /uninstall").Item2);
             Assert.False(Directory.Exists("/proc/" + pid));
