@@ -17,9 +17,17 @@ static void on_signal(int sig)
     write(signals[1], &c, 1);
 }
 
+/* The runtime ends this thread in the routine only when the program ends: end it now, as
+   Windows ends the routine's thread with the process */
+static void ended(void *arg)
+{
+    _exit(0);
+}
+
 static void *dispatch(void *arg)
 {
     char sig;
+    pthread_cleanup_push(ended, 0);
     while (read(signals[0], &sig, 1) == 1) {
         /* A routine that does not handle the event leaves it to the default: the program ends */
         if (!handler(sig == SIGINT ? 0 : 2)) {
@@ -27,6 +35,7 @@ static void *dispatch(void *arg)
             raise(sig);
         }
     }
+    pthread_cleanup_pop(0);
     return arg;
 }
 
