@@ -29,16 +29,20 @@ namespace SimpleServiceManager
             Installers.Add(serviceInstall); 
 
 
-            RegistryKey REG_RunOnceSubkey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\"+Configuration.ServiceName,true);
-		      
-            if (REG_RunOnceSubkey != null)
+            // The service's key exists once the installers above have run
+            AfterInstall += delegate
             {
-                if (REG_RunOnceSubkey.GetValue("Type") != null)
-		        {
-                    // Windows Service running "Interactive with Desktop" enabled
-                    REG_RunOnceSubkey.SetValue("Type", (int)(REG_RunOnceSubkey.GetValue("Type")) | 0x100);
+                RegistryKey REG_RunOnceSubkey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\"+Configuration.ServiceName,true);
+		      
+                if (REG_RunOnceSubkey != null)
+                {
+                    if (REG_RunOnceSubkey.GetValue("Type") != null)
+    		        {
+                        // Windows Service running "Interactive with Desktop" enabled
+                        REG_RunOnceSubkey.SetValue("Type", (int)(REG_RunOnceSubkey.GetValue("Type")) | 0x100);
+                    }
                 }
-            }
+            };
             
         }
     }

@@ -11,6 +11,8 @@ namespace SimpleServiceManager.Tests
         {
             Exe exe = new Exe("service_name=Installed\n");
             Assert.Contains("Installed Installed", exe.Run("/install").Item2);
+            String key = Path.Combine(exe.Dir, "registry/LocalMachine/system/currentcontrolset/services/installed/values.xml");
+            Assert.Contains("\"Type\"\ntype=\"int\">272<", File.ReadAllText(key)); // 0x110: interactive
             Assert.Contains("Installed service is not running", exe.Run("/status").Item2);
             Assert.Equal("installed=True\nrunning=False\n", File.ReadAllText(Path.Combine(exe.Dir, "status.txt")));
 

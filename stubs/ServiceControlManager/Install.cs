@@ -30,12 +30,19 @@ namespace System.Configuration.Install
         public InstallContext Context { get; set; }
         public List<Installer> Installers { get; } = new List<Installer>();
 
+        // Raised once this installer and its children have installed
+        public event EventHandler AfterInstall;
+
         public virtual void Install(IDictionary stateSaver)
         {
             foreach (Installer installer in Installers)
             {
                 installer.Context = Context;
                 installer.Install(stateSaver);
+            }
+            if (AfterInstall != null)
+            {
+                AfterInstall(this, EventArgs.Empty);
             }
         }
 
