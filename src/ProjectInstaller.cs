@@ -4,7 +4,7 @@ using System.Configuration.Install;
 using System.ServiceProcess;
 using Microsoft.Win32;
 
-// Note: the [A-Za-z]+Installer class below extends the Windows provided Installer class!
+// Note: the ProjectInstaller class below extends the Windows provided Installer class!
 // For information about installers, see http://msdn.microsoft.com/library/en-us/dndotnet/html/instserviceinstall.asp
 
 namespace SimpleServiceManager
