@@ -32,14 +32,14 @@ namespace SimpleServiceManager
             // The service's key exists once the installers above have run
             AfterInstall += delegate
             {
-                RegistryKey REG_RunOnceSubkey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\"+Configuration.ServiceName,true);
+                RegistryKey serviceKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\"+Configuration.ServiceName,true);
 		      
-                if (REG_RunOnceSubkey != null)
+                if (serviceKey != null)
                 {
-                    if (REG_RunOnceSubkey.GetValue("Type") != null)
+                    if (serviceKey.GetValue("Type") != null)
     		        {
                         // Windows Service running "Interactive with Desktop" enabled
-                        REG_RunOnceSubkey.SetValue("Type", (int)(REG_RunOnceSubkey.GetValue("Type")) | 0x100);
+                        serviceKey.SetValue("Type", (int)(serviceKey.GetValue("Type")) | 0x100);
                     }
                 }
             };
