@@ -119,8 +119,7 @@ namespace SimpleServiceManager
                     IO.Info("*** Starting " + Configuration.ServiceName + " ***");
 		    		  
                     IDictionary evns         = System.Environment.GetEnvironmentVariables();
-                    int numberEnvVarsToFirst = evns.Keys.Count;
-                    string[] envvar          = new string[numberEnvVarsToFirst];
+                    string[] envvar          = new string[evns.Keys.Count];
                     int i                    = 0; 
 
                     if(envvar.Length > 0)
