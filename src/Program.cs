@@ -64,7 +64,7 @@ namespace SimpleServiceManager
             
             if (args.Length == 0)
             {
-                // Called from a Service Control Monitor
+                // Called from the Service Control Manager
                 ServiceBase[] ServicesToRun;
                 ServicesToRun = new ServiceBase[] { new SimpleServiceManager() };
                 ServiceBase.Run(ServicesToRun);
